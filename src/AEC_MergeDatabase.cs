@@ -77,4 +77,55 @@ namespace PavementMarkingTool
 
     }
 
+    /// <summary>
+    /// A pay item of the pay item database.
+    /// </summary>
+    public class PayItem
+    {
+        [XmlElement("Attributes")]
+        public Attributes attributes { get; set; }
+    }
+
+    /// <summary>
+    /// Root of the pay item database.
+    /// </summary>
+    [XmlRoot("PayitemDatabase")]
+    public class PayitemDatabase
+    {
+        [XmlElement("Category")]
+        public List<Category> Categories { get; set; }
+    }
+
+}
+
+namespace PavementMarkingTool.AECObjects
+{
+    /// <summary>
+    /// Root of the AEC merge database: the pay items with their units of measure.
+    /// </summary>
+    [XmlRoot("AECMergeDatabase")]
+    public class AECMergeDatabase
+    {
+        [XmlArray("payItems"), XmlArrayItem("payItem")]
+        public List<AECPayItem> payItems { get; set; }
+    }
+
+    public class AECPayItem
+    {
+        public PayItemID payItemID { get; set; }
+
+        public UnitOfMeasure unitOfMeasure { get; set; }
+    }
+
+    public class PayItemID
+    {
+        [XmlAttribute()]
+        public string ID { get; set; }
+    }
+
+    public class UnitOfMeasure
+    {
+        [XmlAttribute()]
+        public string units { get; set; }
+    }
 }

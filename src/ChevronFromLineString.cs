@@ -5,7 +5,6 @@ using Bentley.Interop.MicroStationDGN;
 using Bentley.DgnPlatformNET;
 using System.Collections.Generic;
 using System.Linq;
-using PavementMarkingTool.Mapping;
 using PavementMarkingTool;
 
 namespace PavementMarkingTool

@@ -1,5 +1,4 @@
 using System;
-using Bentley.MicroStation.WinForms;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 

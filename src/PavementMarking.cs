@@ -28,6 +28,14 @@ namespace PavementMarkingTool
 
         public PayItem PavementPayItem { get; set; }
 
+        /// <summary>
+        /// The level the marking's stripes are placed on: its pay item's layer.
+        /// </summary>
+        public string StripingLevelName
+        {
+            get { return PavementPayItem.attributes.Layer; }
+        }
+
         public double StripeLength { get; set; }
         public double SkipLength { get; set; }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.DgnPlatformNET.Elements;
-using Bentley.ECObjects.XML;
 
 
 using Bentley.CifNET.SDK;
@@ -13,10 +12,8 @@ using BentleyInt = Bentley.Interop.MicroStationDGN;
 using Bentley.DgnPlatformNET;
 using System.Windows.Forms;
 using PavementMarkingTool;
-using Bentley.GeometryNET;
 using Bentley.ECObjects.Instance;
 using Bentley.ECObjects.Schema;
-using Bentley.ECObjects.Schema.Values;
 using System.Windows;
 using System.Windows.Interop;
 using Bentley.ECObjects;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bentley.MicroStation.InteropServices;
-using Bentley.GeometryNET;
 using Bentley.DgnPlatformNET;
 
 namespace PavementMarkingTool

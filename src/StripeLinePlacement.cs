@@ -1,10 +1,7 @@
 using System;
 using Bentley.MicroStation.InteropServices;
 using Bentley.DgnPlatformNET;
-using Bentley.GeometryNET;
 using System.Windows.Controls;
-using AdvancedExtensions;
-using LocalResources = PavementMarkingTool.Properties.Resources;
 
 namespace PavementMarkingTool
 {
