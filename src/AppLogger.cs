@@ -39,9 +39,7 @@ namespace PavementMarkingTool
             // carry its own separator; the checks below enforce that only loosely.
             if (string.IsNullOrEmpty(logfilename))
             {
-                // The message and parameter-name arguments are swapped here, so the text shows up
-                // as the parameter name.
-                throw new ArgumentNullException("Parameter logFileName cannot be null or emtpy.", "logFileName");
+                throw new ArgumentNullException("logFileName", "Parameter logFileName cannot be null or emtpy.");
             }
             // Contains only asks for a backslash somewhere in the name; a leading one such as
             // "\app.log" is what makes SignsAppLogFileSpec + logfilename a valid path.
@@ -51,7 +49,7 @@ namespace PavementMarkingTool
             }
             if (string.IsNullOrEmpty(organizationname))
             {
-                throw new ArgumentNullException("Parameter organizationName cannot be null or emtpy.", "organizationName");
+                throw new ArgumentNullException("organizationName", "Parameter organizationName cannot be null or emtpy.");
             }
             // AppDataPath has no trailing separator, so organizationname must start with one:
             // "\Org" gives "...\Roaming\Org\Logs".

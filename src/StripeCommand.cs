@@ -30,11 +30,13 @@ namespace PavementMarkingTool
 
             if (element == null)
             {
-                // When the element is not in the active model each attachment is searched; the
-                // loop keeps going, so only the last attachment's lookup result stays.
+                // When the element is not in the active model each attachment is searched, and
+                // the first attachment that holds it is used.
                 foreach (DgnAttachment attachment in Program.ActiveDgnModel.GetDgnAttachments())
                 {
                     element = attachment.GetDgnModel().FindElementById(elementId);
+                    if (element != null)
+                        break;
                 }
             }
 
@@ -149,6 +151,8 @@ namespace PavementMarkingTool
                 foreach (DgnAttachment attachment in Program.ActiveDgnModel.GetDgnAttachments())
                 {
                     element = attachment.GetDgnModel().FindElementById(elementId);
+                    if (element != null)
+                        break;
                 }
                 if (element == null)
                 {

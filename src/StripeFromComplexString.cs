@@ -74,6 +74,9 @@ namespace PavementMarkingTool
                     }
                 }
 
+                // The end trim works on the last piece as the start trim left it.
+                lastChainable = chains[chains.Count - 1];
+
                 if (Settings.Default.userStripeEndBuffer > 0)
                 {
                     if (lastChainable.IsArcElement())
@@ -93,10 +96,6 @@ namespace PavementMarkingTool
                                 lastArc.PointAtDistance(lastArc.Length -
                                                         Settings.Default.userStripeEndBuffer);
 
-                            // Assigned to the list rather than the captured variable, so a
-                            // single-piece chain whose start was already trimmed is replaced by
-                            // the original piece trimmed at the end only, and the start trim is
-                            // lost.
                             chains[chains.Count - 1] = Program.microstation.CreateArcElement3(null,
                                 newStartPoint, newPointAtDistance, newEndPoint);
                         }
