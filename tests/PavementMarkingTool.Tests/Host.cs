@@ -22,7 +22,7 @@ namespace PavementMarkingTool.Tests
         protected readonly string ConfigHome;
         protected static readonly Matrix3d Identity = new Matrix3d { RowX = P(1, 0), RowY = P(0, 1), RowZ = P(0, 0, 1) };
 
-        protected HostTest()
+        protected HostTest(bool createItemTypes = true)
         {
             ConfigHome = Path.Combine(Path.GetTempPath(), "pmt-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(ConfigHome);
@@ -33,7 +33,7 @@ namespace PavementMarkingTool.Tests
             App.File.AddLevel("PM_YELLOW");
             Assert.Equal(0, AddIn.Load(typeof(Program)));
             Program.aecdb = Read<AECMergeDatabase>("AECMERGE.XML");
-            new PayItemItemTypes().Create();
+            if (createItemTypes) new PayItemItemTypes().Create();
         }
 
         protected static T Read<T>(string name)
