@@ -16,7 +16,7 @@ namespace PavementMarkingTool.Tests
 {
     /// <summary>A new design file in the stand-in host with the add-in loaded as the host loads it,
     /// the AEC merge database read and the item types made, as the tool window does when it opens.</summary>
-    public abstract class HostTest
+    public abstract class HostTest : IDisposable
     {
         protected readonly ApplicationClass App;
         protected readonly string ConfigHome;
@@ -34,6 +34,14 @@ namespace PavementMarkingTool.Tests
             Assert.Equal(0, AddIn.Load(typeof(Program)));
             Program.aecdb = Read<AECMergeDatabase>("AECMERGE.XML");
             if (createItemTypes) new PayItemItemTypes().Create();
+        }
+
+        /// <summary>Removes the config home and the files and folders the add-in made beside it (its paths
+        /// join names with backslashes, which are no separators here).</summary>
+        public void Dispose()
+        {
+            foreach (var entry in Directory.GetFileSystemEntries(Path.GetDirectoryName(ConfigHome), Path.GetFileName(ConfigHome) + "*"))
+                if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
         }
 
         protected static T Read<T>(string name)
