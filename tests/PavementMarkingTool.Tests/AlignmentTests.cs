@@ -25,6 +25,15 @@ namespace PavementMarkingTool.Tests
             Assert.Equal("ref.dgn:Default:Ref:Ramp", Settings.Default.userSelectedAlignment);
         }
 
+        /// <summary>An alignment "Ramp" in the reference ref.dgn, logical name Ref.</summary>
+        void RampInReference()
+        {
+            var reference = App.Model.Attach("ref.dgn", "Ref");
+            var attached = Line(P(0, 500), P(30, 540));
+            reference.AddElement(attached);
+            Alignment.Create("Ramp", attached);
+        }
+
         Element TaggedStripe(double y)
         {
             var line = Add(Line(P(0, y), P(30, y + 40)));
@@ -37,10 +46,7 @@ namespace PavementMarkingTool.Tests
         [Fact]
         public void AssociatingWritesTheAlignmentOnTaggedStripesOnly()
         {
-            var reference = App.Model.Attach("ref.dgn", "Ref");
-            var attached = Line(P(0, 500), P(30, 540));
-            reference.AddElement(attached);
-            Alignment.Create("Ramp", attached);
+            RampInReference();
             var stripe = TaggedStripe(0);
             var untagged = Add(Line(P(200, 0), P(230, 40)));
             Settings.Default.userSelectedAlignment = "ref.dgn:Default:Ref:Ramp";
@@ -57,10 +63,7 @@ namespace PavementMarkingTool.Tests
         [Fact]
         public void AssociatingASelectionSetWritesEveryTaggedElement()
         {
-            var reference = App.Model.Attach("ref.dgn", "Ref");
-            var attached = Line(P(0, 500), P(30, 540));
-            reference.AddElement(attached);
-            Alignment.Create("Ramp", attached);
+            RampInReference();
             var stripes = new[] { TaggedStripe(0), TaggedStripe(100) };
             Settings.Default.userSelectedAlignment = "Ramp";
             Settings.Default.userAssocAlignment = true;

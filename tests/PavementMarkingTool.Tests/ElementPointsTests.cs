@@ -9,10 +9,6 @@ namespace PavementMarkingTool.Tests
     /// <summary>Draw Stripes with the Element Points method: StripeCommand, one locate beside the element.</summary>
     public class ElementPointsTests : HostTest
     {
-        // a sloped line, direction (0.6, 0.8); its left side is along (-0.8, 0.6)
-        static readonly Point3d A = P(0, 0), B = P(30, 40), Left = P(-0.8, 0.6);
-
-        static Point3d Offset(Point3d p, double d) => P(p.X + Left.X * d, p.Y + Left.Y * d);
 
         [Fact]
         public void LineGetsStripesOnThePointsSideWithPayItemData()
@@ -71,7 +67,6 @@ namespace PavementMarkingTool.Tests
             Assert.Equal(3, vertices.Length);
             Near(Offset(P(3, 4), 2), vertices[0]);
             // the middle vertex lies 2 from both segments: on the bisector of the corner
-            var second = P(45, 45);
             var secondLeft = P(-10 / Math.Sqrt(1000), 30 / Math.Sqrt(1000));
             Near(P(45 + 2 * secondLeft.X, 45 + 2 * secondLeft.Y), vertices[2]);
             var corner = vertices[1];

@@ -71,6 +71,12 @@ namespace PavementMarkingTool.Tests
 
         protected static Point3d P(double x, double y, double z = 0) => new Point3d { X = x, Y = y, Z = z };
 
+        /// <summary>A sloped line A-B, direction (0.6, 0.8); its left side is along Left.</summary>
+        protected static readonly Point3d A = P(0, 0), B = P(30, 40), Left = P(-0.8, 0.6);
+
+        /// <summary>The point moved d to the left of A-B (to the right for a negative d).</summary>
+        protected static Point3d Offset(Point3d p, double d) => P(p.X + Left.X * d, p.Y + Left.Y * d);
+
         /// <summary>The session through its interop interface, as the add-in calls it.</summary>
         protected Application Ms => App;
 

@@ -10,9 +10,6 @@ namespace PavementMarkingTool.Tests
     /// and Draw Perpendicular, each started as the striping panel starts it.</summary>
     public class PlacementTests : HostTest
     {
-        static readonly Point3d A = P(0, 0), B = P(30, 40), Left = P(-0.8, 0.6);
-
-        static Point3d Offset(Point3d p, double d) => P(p.X + Left.X * d, p.Y + Left.Y * d);
 
         static Point3d OnCircle(Point3d c, double r, double angle) => P(c.X + r * Math.Cos(angle), c.Y + r * Math.Sin(angle));
 
