@@ -223,11 +223,11 @@ namespace PavementMarkingTool
             return ElementUtility.CreateLineAtOffset(segment, perpendicularVector, spacing, level);
         }
         /// <summary>
-        /// Picks the side the stripes fall on by comparing quadrants: it returns +1 when the
-        /// segment direction and the direction from the line to the offset point fall in one of
-        /// four quadrant pairings, otherwise -1. For example, segment direction (1,0) with point
-        /// direction (-0.5,0.8) matches the first pairing, so it returns +1 and the perpendicular
-        /// is rotated +90 degrees to (0,1).
+        /// Picks the side the stripes fall on from the turn from the segment direction to the
+        /// direction from the line to the offset point: it returns +1 when the z of their cross
+        /// product is positive (the point is left of the segment), otherwise -1. For example,
+        /// segment direction (1,0) with point direction (0,1) turns left, so it returns +1 and the
+        /// perpendicular is rotated +90 degrees to (0,1).
         /// </summary>
         private static double GetRotationDirection(LineElement segment, Point3d offsetPoint)
         {
@@ -242,14 +242,7 @@ namespace PavementMarkingTool
             var normalVectorForPointFromLineStart = ElementUtility.UnitVectorFromLineToPoint(segment, offsetPoint);
 
             // Determine the rotation direction 
-            if ((normalVectorResult.X >= 0 && normalVectorResult.Y >= 0 && normalVectorForPointFromLineStart.X < 0 &&
-                normalVectorForPointFromLineStart.Y >= 0) ||
-                (normalVectorResult.X >= 0 && normalVectorResult.Y < 0 && normalVectorForPointFromLineStart.X >= 0 &&
-                normalVectorForPointFromLineStart.Y >= 0) ||
-                (normalVectorResult.X < 0 && normalVectorResult.Y < 0 && normalVectorForPointFromLineStart.X >= 0 &&
-                normalVectorForPointFromLineStart.Y < 0) ||
-                (normalVectorResult.X < 0 && normalVectorResult.Y >= 0 && normalVectorForPointFromLineStart.X < 0 &&
-                normalVectorForPointFromLineStart.Y < 0))
+            if (Program.microstation.Point3dCrossProduct(normalVectorResult, normalVectorForPointFromLineStart).Z > 0)
             {
                 rotationDirection = 1;
             }

@@ -50,6 +50,21 @@ namespace PavementMarkingTool.Tests
             Vertices(Placed(line).Single(), Offset(A, -2), Offset(B, -2));
         }
 
+        [Theory]
+        [InlineData(0, 100, 37, 0.4, 2)]
+        [InlineData(0, 100, 37, -0.4, -2)]
+        [InlineData(100, 0, 63, -0.4, -2)]
+        public void AxisParallelLineGetsItsStripeOnThePointsSide(double startX, double endX, double pickX, double pickY, double stripeY)
+        {
+            var line = Add(Line(P(startX, 0), P(endX, 0)));
+            Stripes("Element Points", 2);
+            App.CommandState.StartLocate(new StripeCommand());
+
+            App.Locate(P(pickX, pickY));
+
+            Vertices(Placed(line).Single(), P(startX, stripeY), P(endX, stripeY));
+        }
+
         [Fact]
         public void LineStringGetsOneMiteredStripeTrimmedByTheBuffers()
         {
