@@ -310,9 +310,19 @@ namespace PavementMarkingTool
                         if (bl.Length < .0001)
                             continue;
 
-                        // Only Normal mode adds elements to the model; the same code serves
-                        // the preview.
-                        ElementUtility.AddElementToDrawing(bl, StripeLevel, "inside", graphicGroup, DrawMode);
+                        bl.Level = Levels.LevelFromName(StripeLevel);
+                        bl.Redraw(DrawMode);
+
+                        if (DrawMode == MsdDrawingMode.Normal)
+                        {
+                            // Only Normal mode adds elements to the model; the same code serves
+                            // the preview.
+                            Program.microstation.ActiveModelReference.AddElement(bl);
+                            bl.GraphicGroup = graphicGroup;
+                            bl.Rewrite();
+                            PayItemItemTypes markingItem = new PayItemItemTypes("inside");
+                            markingItem.Attach(bl);
+                        }
                         distance = distance + SeparationSpacing;
                     }
                 }
