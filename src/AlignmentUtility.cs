@@ -44,7 +44,7 @@ namespace PavementMarkingTool
                 if (gmactive == null) return false;
 
                 // verify alignment with the name exists from the active design model
-                if (gmactive.Alignments.FirstOrDefault(x => x.Name.Contains(name)) != null) return true;
+                if (gmactive.Alignments.FirstOrDefault(x => x.Name == name) != null) return true;
             }
 
             // filter dgn attachments ( not missing )
@@ -140,8 +140,7 @@ namespace PavementMarkingTool
                             // alignment path name or name matches
                             if (name == name2)
                             {
-                                // The match is exact, unlike AlignmentExists, which only checks
-                                // for a substring.
+                                // The match is exact, as in AlignmentExists.
                                 return alignment;
                             }
                         }
@@ -175,11 +174,9 @@ namespace PavementMarkingTool
                         foreach (var alignment in gm.Alignments)
                         {
                             // alignment path name or name matches
-                            if (GetAlignmentName(alignment).Contains(name))
+                            if ((name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name) == name)
                             {
-                                // A substring match: "Align_1" also matches "Align_10", and
-                                // GetAlignmentName returns just the name for active-model
-                                // alignments.
+                                // An exact match, as in FindAlignmentByName.
                                 return true;
                             }
                         }

@@ -157,8 +157,8 @@ namespace PavementMarkingTool
 
             points.Add(lines[lines.Count - 1].EndPoint);
 
-            // With an even count above one, no merge line is built and the previous value stays.
-            if (points.Count > 1 && points.Count % 2 == 0)
+            // With fewer than two points no merge line can be built and the previous value stays.
+            if (points.Count < 2)
             {
                 return;
             }

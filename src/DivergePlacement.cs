@@ -106,14 +106,16 @@ namespace PavementMarkingTool
         #region Polygon Logic
         /// <summary>
         /// The first line's points are followed by the second line's points in reverse order, so
-        /// the outline runs down one side and back up the other without crossing. This assumes both
-        /// lines run the same way.
+        /// the outline runs down one side and back up the other without crossing. A second line that
+        /// runs the other way is turned first.
         /// </summary>
         private BMIT.Point3d[] GetSelectedElementsEnclosedPolygon()
         {
             List<BMIT.Point3d> linePoints = GetPointsFromElement(Program.fdotpmt.separation_firstline);
             List<BMIT.Point3d> linePoints2 = GetPointsFromElement(Program.fdotpmt.separation_secondline);
 
+            if (!SeparationLinesHaveSameDirection)
+                linePoints2.Reverse();
             // Saving the second element points in reverse order
             for (int i=linePoints2.Count-1; i >= 0; i--)
             {
@@ -299,10 +301,9 @@ namespace PavementMarkingTool
         /// </summary>
         private BMIT.Point3d GetLineIntercept(BMIT.Point3d point, BMIT.Element interceptelement, BMIT.Point3d v0, BMIT.Point3d v1, mainuserform.ElementType elementtype)
         {
-            BMIT.Point3d v0t = v0;
-            // Crossing the direction with v0 lifted one unit in Z is used to get a sideways vector
-            // for the ray. The 10000 scale only makes the ray long enough to reach the boundary.
-            v0t.Z += 1;
+            // Crossing the direction with the Z unit vector is used to get a sideways vector for
+            // the ray. The 10000 scale only makes the ray long enough to reach the boundary.
+            BMIT.Point3d v0t = Program.microstation.Point3dFromXYZ(0, 0, 1);
             BMIT.Point3d direction = Program.microstation.Point3dSubtract(ref v1, ref v0);
             var temp = Program.microstation.Point3dCrossProduct(ref direction, ref v0t);
             BMIT.Point3d basePoint = point;

@@ -93,13 +93,12 @@ namespace PavementMarkingTool
 
             //Get default PELTELIN AECMergeDb file location
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\PELTELIN\PELTELIN_CONNECT");
-            // When the registry key or value is missing, the method returns without prompting, and
-            // no database gets loaded.
-            if (rk == null) return;
-            string peltelinRootFolder27 = rk.GetValue("PELTELIN_ORGANIZATION") as string ;
-            if (string.IsNullOrEmpty(peltelinRootFolder27)) { return; }
-
-            fullPath = Path.Combine(peltelinRootFolder27, @"PELTELIN\Asset Manager\AECMERGE.XML");
+            // When the registry key or value is missing, the missing saved path is kept and the
+            // user is asked to browse.
+            string peltelinRootFolder27 = rk?.GetValue("PELTELIN_ORGANIZATION") as string ;
+            rk?.Dispose();
+            if (!string.IsNullOrEmpty(peltelinRootFolder27))
+                fullPath = Path.Combine(peltelinRootFolder27, @"PELTELIN\Asset Manager\AECMERGE.XML");
 
             if (File.Exists(fullPath))
             {
@@ -108,8 +107,8 @@ namespace PavementMarkingTool
                 SetActiveAECMergeDb(fullPath);
                 return;
             }
-            // Reached only when the registry path is missing, so this check always holds; the user
-            // is then asked to browse.
+            // Reached only when the registry path or its file is missing, so this check always
+            // holds; the user is then asked to browse.
             if (!File.Exists(fullPath))
             {
                 fullPath = BrowseForDbPath();
@@ -146,7 +145,7 @@ namespace PavementMarkingTool
         /// <returns></returns>
         private string BrowseForDbPath()
         {
-            System.Windows.Forms.OpenFileDialog fd = new System.Windows.Forms.OpenFileDialog();
+            using System.Windows.Forms.OpenFileDialog fd = new System.Windows.Forms.OpenFileDialog();
             fd.Filter = "Xml file (*.xml)|*.xml|All files (*.*)|*.*";
             fd.Multiselect = false;
             fd.Title = "Payitem Database";

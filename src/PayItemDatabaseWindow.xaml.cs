@@ -62,7 +62,7 @@ namespace PavementMarkingTool
 
         private string BrowseForDbPath()
         {
-            var ofd = new OpenFileDialog
+            using var ofd = new OpenFileDialog
             {
                 Filter = "Xml file (*.xml)|*.xml|All files (*.*)|*.*",
                 Multiselect = false,
@@ -98,6 +98,7 @@ namespace PavementMarkingTool
             if (ofcPath == null)
                 return userPayItemDatabaseLocation;
             var organizationPath = ofcPath.GetValue("PELTELIN_ORGANIZATION") as string;
+            ofcPath.Dispose();
             if (string.IsNullOrEmpty(organizationPath))
                 return userPayItemDatabaseLocation;
             var path = Path.Combine(organizationPath, @"PELTELIN\StandardsData\payitemdb.xml");

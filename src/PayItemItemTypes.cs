@@ -415,10 +415,12 @@ namespace PavementMarkingTool
                 ItemType itemType = library.GetItemTypeByName(PayItemName);
 
                 // An existing item type only gains the Alignment property, and every tagged
-                // element's Alignment is reset to empty on each call.
+                // element's Alignment is set to empty when the property is new.
                 if (itemType != null)
                 {
                     var propertyName = "Alignment";
+                    if (itemType.GetPropertyByName(propertyName) != null)
+                        return;
                     CreateNewProperty(itemType, propertyName);
                     UpdateElementsWithNewProperty(itemType, propertyName);
 

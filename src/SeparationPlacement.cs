@@ -241,8 +241,7 @@ namespace PavementMarkingTool
             if (Properties.Settings.Default.userSeparationType == "Fixed")
                 ep.Y = sp.Y;
 
-            Point3d up = sp;
-            up.Z = up.Z + 1;
+            Point3d up = Program.microstation.Point3dFromXYZ(0, 0, 1);
             // Crossing the centre direction with a Z-up vector gives an in-plane perpendicular.
             Point3d cp = Program.microstation.Point3dCrossProduct(Program.microstation.Point3dSubtract(sp, ep), up);
             // Extends 10000 times the vector each way so the line reaches the edge element across
@@ -308,7 +307,10 @@ namespace PavementMarkingTool
 
                         // Skip duplicates
                         if (bl.Length < .0001)
+                        {
+                            distance = distance + SeparationSpacing;
                             continue;
+                        }
 
                         bl.Level = Levels.LevelFromName(StripeLevel);
                         bl.Redraw(DrawMode);

@@ -85,10 +85,11 @@ namespace PavementMarkingTool {
             var r1Point = ArcElement.ProjectPointOnPerpendicular(FirstPoint, Program.microstation.Matrix3dIdentity());
             var r2Point = ArcElement.ProjectPointOnPerpendicular(point, Program.microstation.Matrix3dIdentity());
 
-            // When the first projection lies nearer the arc's end point, the two points are
+            // When the first projection lies farther along the arc than the second (its distance
+            // to the start, less its distance to the end, grows along the arc), the two points are
             // swapped before the arc is built from center and endpoints.
-            if (Program.microstation.Point3dDistance(r1Point, ArcElement.StartPoint) >
-                Program.microstation.Point3dDistance(r1Point, ArcElement.EndPoint))
+            if (Program.microstation.Point3dDistance(r1Point, ArcElement.StartPoint) - Program.microstation.Point3dDistance(r1Point, ArcElement.EndPoint) >
+                Program.microstation.Point3dDistance(r2Point, ArcElement.StartPoint) - Program.microstation.Point3dDistance(r2Point, ArcElement.EndPoint))
             {
                 var r2 = r1Point;
                 r1Point = r2Point;

@@ -271,15 +271,36 @@ namespace PavementMarkingTool
         }
 
         /// <summary>
-        /// Rebuilds the arc through three points: the projected start, the point at half of the
-        /// original arc's length, and the original end. The midpoint keeps the new arc on the same
-        /// circle, but if the projection falls beyond that midpoint, the point order no longer runs
-        /// along the original arc.
+        /// A point of the original arc between two of its points, so that an arc rebuilt through
+        /// the three keeps to the original: the original arc's midpoint when it lies between them,
+        /// else the arc point across the middle of their chord (the span then lies within one half
+        /// of the arc). A point's distance to the start, less its distance to the end, grows along
+        /// the arc and is zero at its midpoint.
+        /// </summary>
+        private Bentley.Interop.MicroStationDGN.Point3d PointBetween(Bentley.Interop.MicroStationDGN.ArcElement arc, Bentley.Interop.MicroStationDGN.Point3d fromPoint, Bentley.Interop.MicroStationDGN.Point3d toPoint)
+        {
+            var arcStartPoint = ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).StartPoint;
+            var arcEndPoint = ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).EndPoint;
+            var fromAlong = Program.microstation.Point3dDistance(ref fromPoint, ref arcStartPoint) - Program.microstation.Point3dDistance(ref fromPoint, ref arcEndPoint);
+            var toAlong = Program.microstation.Point3dDistance(ref toPoint, ref arcStartPoint) - Program.microstation.Point3dDistance(ref toPoint, ref arcEndPoint);
+            if (fromAlong * toAlong < 0)
+            {
+                return arc.PointAtDistance(.5 * arc.Length);
+            }
+
+            var chord = Program.microstation.Point3dSubtract(ref toPoint, ref fromPoint);
+            var chordMiddle = Program.microstation.Point3dAddScaled(ref fromPoint, ref chord, .5);
+            return arc.ProjectPointOnPerpendicular(ref chordMiddle, Program.microstation.Matrix3dIdentity());
+        }
+
+        /// <summary>
+        /// Rebuilds the arc through three points: the projected start, a point of the original arc
+        /// between it and the end, and the original end, so the new arc keeps to the original.
         /// </summary>
         private Bentley.Interop.MicroStationDGN.ArcElement ProjectStartPoint(Bentley.Interop.MicroStationDGN.ArcElement arc, Bentley.Interop.MicroStationDGN.Point3d startPoint)
         {
             var startpoint = arc.ProjectPointOnPerpendicular(ref startPoint, Program.microstation.Matrix3dIdentity());
-            var intersect = arc.PointAtDistance(.5 * arc.Length);
+            var intersect = PointBetween(arc, startpoint, ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).EndPoint);
             var arcEndPoint = ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).EndPoint;
 
             Bentley.Interop.MicroStationDGN.ArcElement newArc = Program.microstation.CreateArcElement3(null, ref startpoint, ref intersect, ref arcEndPoint);
@@ -293,7 +314,7 @@ namespace PavementMarkingTool
         private Bentley.Interop.MicroStationDGN.ArcElement ProjectEndPoint(Bentley.Interop.MicroStationDGN.ArcElement arc, Bentley.Interop.MicroStationDGN.Point3d endPoint)
         {
             var endpoint = arc.ProjectPointOnPerpendicular(ref endPoint, Program.microstation.Matrix3dIdentity());
-            var intersect = arc.PointAtDistance(.5 * arc.Length);
+            var intersect = PointBetween(arc, ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).StartPoint, endpoint);
             var arcStartPoint = ((Bentley.Interop.MicroStationDGN.ChainableElement)arc).StartPoint;
 
             Bentley.Interop.MicroStationDGN.ArcElement newArc = Program.microstation.CreateArcElement3(null, ref arcStartPoint, ref intersect, ref endpoint);
@@ -303,13 +324,13 @@ namespace PavementMarkingTool
         }
 
         /// <summary>
-        /// Both ends are projected, and the original arc's midpoint is reused as the through point.
+        /// Both ends are projected, and a point of the original arc between them is the through point.
         /// </summary>
         private Bentley.Interop.MicroStationDGN.ArcElement ProjectEndPoints(Bentley.Interop.MicroStationDGN.ArcElement arc, Bentley.Interop.MicroStationDGN.Point3d startPoint, Bentley.Interop.MicroStationDGN.Point3d endPoint)
         {
             var startpoint = arc.ProjectPointOnPerpendicular(ref startPoint, Program.microstation.Matrix3dIdentity());
             var endpoint = arc.ProjectPointOnPerpendicular(ref endPoint, Program.microstation.Matrix3dIdentity());
-            var intersect = arc.PointAtDistance(.5 * arc.Length);
+            var intersect = PointBetween(arc, startpoint, endpoint);
 
             Bentley.Interop.MicroStationDGN.ArcElement newArc = Program.microstation.CreateArcElement3(null, ref startpoint, ref intersect, ref endpoint);
             newArc.Level = arc.Level;

@@ -58,6 +58,9 @@ namespace PavementMarkingTool.Tests
 
             Assert.Equal("ref.dgn:Default:Ref:Ramp", Pmtit(stripe, "Alignment"));
             Assert.Equal("Element is not a pavement marking.", App.Messages.Last());
+            // the tool window makes the item types again each time it opens
+            new PayItemItemTypes().Create();
+            Assert.Equal("ref.dgn:Default:Ref:Ramp", Pmtit(stripe, "Alignment"));
         }
 
         [Fact]

@@ -46,6 +46,16 @@ namespace PavementMarkingTool.Tests
             var stripe = Placed(arc).Single().AsArcElement();
             Near(OnCircle(A, 12, 0.8), stripe.StartPoint);
             Near(OnCircle(A, 12, 1.6), stripe.EndPoint);
+
+            // picked backwards in the arc's first half, the stripe still runs the arc's way
+            App.CommandState.StartLocate(new StripeCommand());
+            App.Locate(OnCircle(A, 10.5, 1.2));
+            App.DataPoint(OnCircle(A, 10.5, 1.1));
+            App.DataPoint(OnCircle(A, 10.5, 0.7));
+
+            var back = Placed(arc, stripe).Single().AsArcElement();
+            Near(OnCircle(A, 12, 0.7), back.StartPoint);
+            Near(OnCircle(A, 12, 1.1), back.EndPoint);
         }
 
         [Fact]
@@ -66,6 +76,18 @@ namespace PavementMarkingTool.Tests
             Assert.Equal(2, stripes.Count);
             Vertices(stripes[0], Offset(P(15, 20), 2), Offset(B, 2));
             Near(OnCircle(c, 18, a0 + Math.PI / 4), stripes[1].AsArcElement().EndPoint);
+
+            // the second pick before the arc's midpoint, then both picks in the arc's first half
+            foreach (var (first, second) in new[] { (Offset(P(15, 20), 0.5), a0 + Math.PI / 12), (OnCircle(c, 19.5, a0 + Math.PI / 24), a0 + Math.PI / 8) })
+            {
+                App.CommandState.StartLocate(new StripeCommand());
+                App.Locate(Offset(P(15, 20), 0.5));
+                App.DataPoint(first);
+                App.DataPoint(OnCircle(c, 19.5, second));
+                var arc = Placed(complex).Last().AsArcElement();
+                Near(OnCircle(c, 18, second), arc.EndPoint);
+                Assert.Equal(18 * Math.PI / 12, arc.Length, 6);
+            }
         }
 
         [Fact]
