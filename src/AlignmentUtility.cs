@@ -158,9 +158,12 @@ namespace PavementMarkingTool
         /// <para>alignment path i.e. - 'alignment1.dgn:dgnmodel:Logical:alignment name'</para>
         /// <para>or alignment name 'alignment name'</para>
         /// </param>
-        /// <returns>true if the alignment exists in one of the dgn design model attachments </returns>
+        /// <returns>true if the alignment exists in the active design model or one of its attachments </returns>
         public static bool AlignmentExists(string name)
         {
+            // an alignment of the active design model is saved by its plain name
+            if (!name.Contains(":") && ConsensusConnectionEdit.GetActive().GetActiveGeometricModel()?.Alignments.FirstOrDefault(x => x.Name == name) != null) return true;
+
             // filter dgn attachments ( not missing )
             foreach (var dgnAttachment in DesignModelUtility.GetFilteredDgnAttachmentsFromActiveDgnModel(DgnAttachmentFilter))
             {

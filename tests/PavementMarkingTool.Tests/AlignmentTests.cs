@@ -61,6 +61,12 @@ namespace PavementMarkingTool.Tests
             // the tool window makes the item types again each time it opens
             new PayItemItemTypes().Create();
             Assert.Equal("ref.dgn:Default:Ref:Ramp", Pmtit(stripe, "Alignment"));
+
+            // an alignment of the active model, saved by its plain name
+            Alignment.Create("Main", untagged);
+            Settings.Default.userSelectedAlignment = "Main";
+            App.Locate(stripe.AsLineElement().PointAtDistance(10));
+            Assert.Equal("Main", Pmtit(stripe, "Alignment"));
         }
 
         [Fact]
