@@ -98,7 +98,7 @@ namespace PavementMarkingTool
                 {
                     // The marking is built only when the dialog returns true; cancelling leaves
                     // the history untouched.
-                    PavementMarking newpm = new PavementMarking(payItemDialog.SelectedPayItem2);
+                    PavementMarking newpm = new PavementMarking(payItemDialog.SelectedPayItem);
                     mainuserform.AddPavementMarkingHistory(mainuserform.HistoryType.chevron, newpm);
                     Program.settings.SaveSettings();
                     Program.settings.LoadSettings();

@@ -95,10 +95,10 @@ namespace PavementMarkingTool
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\PELTELIN\PELTELIN_CONNECT");
             // When the registry key or value is missing, the missing saved path is kept and the
             // user is asked to browse.
-            string peltelinRootFolder27 = rk?.GetValue("PELTELIN_ORGANIZATION") as string ;
+            string peltelinRootFolder = rk?.GetValue("PELTELIN_ORGANIZATION") as string ;
             rk?.Dispose();
-            if (!string.IsNullOrEmpty(peltelinRootFolder27))
-                fullPath = Path.Combine(peltelinRootFolder27, @"PELTELIN\Asset Manager\AECMERGE.XML");
+            if (!string.IsNullOrEmpty(peltelinRootFolder))
+                fullPath = Path.Combine(peltelinRootFolder, @"PELTELIN\Asset Manager\AECMERGE.XML");
 
             if (File.Exists(fullPath))
             {

@@ -23,12 +23,12 @@ namespace PavementMarkingTool
             get;
         }
 
-        public string SelectedPayItem
+        public string SelectedPayItemHeader
         {
             get; set;
         }
 
-        public PayItem SelectedPayItem2
+        public PayItem SelectedPayItem
         {
             get; set;
         }
@@ -261,10 +261,10 @@ namespace PavementMarkingTool
                 // Nothing selected: the dialog stays open.
                 if (item == null) return;
 
-                SelectedPayItem = item.Header.ToString();
-                // Category nodes have no Tag, so choosing one gives a null SelectedPayItem2 with
+                SelectedPayItemHeader = item.Header.ToString();
+                // Category nodes have no Tag, so choosing one gives a null SelectedPayItem with
                 // DialogResult true.
-                SelectedPayItem2 = (PayItem)item.Tag;
+                SelectedPayItem = (PayItem)item.Tag;
                 DialogResult = true;
                 Close();
             }

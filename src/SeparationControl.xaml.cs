@@ -94,7 +94,7 @@ namespace PavementMarkingTool
                 // History and dropdown change only when the dialog closes with OK.
                 if (dlg.DialogResult == true)
                 {
-                    PavementMarking pm = new PavementMarking(dlg.SelectedPayItem2);
+                    PavementMarking pm = new PavementMarking(dlg.SelectedPayItem);
                     // The new marking is added to the separator history before the settings are
                     // saved and reloaded. The dropdown is then rebuilt from the reloaded list.
                     mainuserform.AddPavementMarkingHistory(mainuserform.HistoryType.seperator, pm);

@@ -251,7 +251,7 @@ namespace PavementMarkingTool
                 {
                     // Building the marking parses its stripe and skip lengths from the pay item at
                     // this point.
-                    PavementMarking pm = new PavementMarking(window.SelectedPayItem2);
+                    PavementMarking pm = new PavementMarking(window.SelectedPayItem);
 
                     mainuserform.AddPavementMarkingHistory(historyType, pm);
 
