@@ -60,9 +60,9 @@ namespace PavementMarkingTool
                         foreach (var alignment in gm.Alignments)
                         {
                             // name with relative path
-                            var name2 = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;  
+                            var alignmentName = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;  
                             // alignment path name or name matches
-                            if (name == name2)
+                            if (name == alignmentName)
                             {
                                 // Returns on the first match, so when two attachments hold the
                                 // same plain name the first one found wins.
@@ -136,9 +136,9 @@ namespace PavementMarkingTool
                         foreach (var alignment in gm.Alignments)
                         {
                             // name with relative path
-                            var name2 = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;
+                            var alignmentName = name.Contains(":") ? GetAlignmentName(alignment) : alignment.Name;
                             // alignment path name or name matches
-                            if (name == name2)
+                            if (name == alignmentName)
                             {
                                 // The match is exact, as in AlignmentExists.
                                 return alignment;

@@ -25,7 +25,7 @@ namespace PavementMarkingTool
         /// <summary>
         /// returns the location to save / read the log file from
         /// </summary>
-        public string SignsAppLogFileSpec
+        public string LogFolderPath
         { get { return AppDataPath + organizationname + @"\Logs"; } }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace PavementMarkingTool
                 throw new ArgumentNullException("logFileName", "Parameter logFileName cannot be null or emtpy.");
             }
             // Contains only asks for a backslash somewhere in the name; a leading one such as
-            // "\app.log" is what makes SignsAppLogFileSpec + logfilename a valid path.
+            // "\app.log" is what makes LogFolderPath + logfilename a valid path.
             if (!logfilename.Contains(@"\"))
             {
                 throw new ArgumentException(@"Parameter logFileName must have a folder separator slash \ ");
@@ -58,7 +58,7 @@ namespace PavementMarkingTool
                 throw new ArgumentException(@"Parameter organizationName must have a folder separator slash \ ");
             }
 
-            // Both fields must be set before the folders are created, because SignsAppLogFileSpec
+            // Both fields must be set before the folders are created, because LogFolderPath
             // reads organizationname.
             this.logfilename = logfilename;
             this.organizationname = organizationname;
@@ -66,7 +66,7 @@ namespace PavementMarkingTool
             // create organization folder
             CreateNewFolder(AppDataPath + organizationname);
             // create application folder
-            CreateNewFolder(SignsAppLogFileSpec);
+            CreateNewFolder(LogFolderPath);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace PavementMarkingTool
             // The file is opened, appended to and closed on every call, so each line is flushed at
             // once; the file is created if it is missing, but an exception is thrown if the Logs
             // folder does not exist.
-            using (StreamWriter sw = File.AppendText(SignsAppLogFileSpec + logfilename))
+            using (StreamWriter sw = File.AppendText(LogFolderPath + logfilename))
             {
                 sw.WriteLine(s);
             }

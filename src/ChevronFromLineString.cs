@@ -141,9 +141,9 @@ namespace PavementMarkingTool
             {
                 // Both segments are extended 10000 units each way so adjacent offset segments meet
                 // even at sharp angles.
-                LineElement projectThisLine = ProjectLineAtStartPoint(lines[i - 1]);
-                LineElement projectThisLine2 = ProjectLineAtEndPoint(lines[i]);
-                Point3d[] intersections = projectThisLine.GetIntersectionPoints(projectThisLine2, Program.microstation.Matrix3dIdentity());
+                LineElement previousLineProjection = ProjectLineAtStartPoint(lines[i - 1]);
+                LineElement currentLineProjection = ProjectLineAtEndPoint(lines[i]);
+                Point3d[] intersections = previousLineProjection.GetIntersectionPoints(currentLineProjection, Program.microstation.Matrix3dIdentity());
                 // Parallel neighbours give no intersection, so that corner point is dropped rather
                 // than added.
                 if(intersections.Length > 0)
@@ -174,8 +174,8 @@ namespace PavementMarkingTool
             Point3d linebegin = line.EndPoint;
             Point3d uv = Program.microstation.Point3dSubtract(lineend, linebegin);
 
-            Point3d uv1 = Program.microstation.Point3dNormalize(uv);
-            LineElement projection = Program.microstation.CreateLineElement2(null, Program.microstation.Point3dAddScaled(linebegin, uv1, -10000.0), Program.microstation.Point3dAddScaled(linebegin, uv1, 10000.0));
+            Point3d unitVector = Program.microstation.Point3dNormalize(uv);
+            LineElement projection = Program.microstation.CreateLineElement2(null, Program.microstation.Point3dAddScaled(linebegin, unitVector, -10000.0), Program.microstation.Point3dAddScaled(linebegin, unitVector, 10000.0));
             return projection;
         }
         LineElement ProjectLineAtStartPoint(LineElement line)
@@ -185,8 +185,8 @@ namespace PavementMarkingTool
             Point3d linebegin = line.EndPoint;
             Point3d uv = Program.microstation.Point3dSubtract(linebegin, lineend);
 
-            Point3d uv1 = Program.microstation.Point3dNormalize(uv);
-            LineElement projection = Program.microstation.CreateLineElement2(null, Program.microstation.Point3dAddScaled(lineend, uv1, -10000.0), Program.microstation.Point3dAddScaled(lineend, uv1, 10000.0));
+            Point3d unitVector = Program.microstation.Point3dNormalize(uv);
+            LineElement projection = Program.microstation.CreateLineElement2(null, Program.microstation.Point3dAddScaled(lineend, unitVector, -10000.0), Program.microstation.Point3dAddScaled(lineend, unitVector, 10000.0));
             return projection;
         }
 

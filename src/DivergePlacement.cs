@@ -112,14 +112,14 @@ namespace PavementMarkingTool
         private BMIT.Point3d[] GetSelectedElementsEnclosedPolygon()
         {
             List<BMIT.Point3d> linePoints = GetPointsFromElement(Program.fdotpmt.separation_firstline);
-            List<BMIT.Point3d> linePoints2 = GetPointsFromElement(Program.fdotpmt.separation_secondline);
+            List<BMIT.Point3d> secondLinePoints = GetPointsFromElement(Program.fdotpmt.separation_secondline);
 
             if (!SeparationLinesHaveSameDirection)
-                linePoints2.Reverse();
+                secondLinePoints.Reverse();
             // Saving the second element points in reverse order
-            for (int i=linePoints2.Count-1; i >= 0; i--)
+            for (int i=secondLinePoints.Count-1; i >= 0; i--)
             {
-                linePoints.Add(linePoints2[i]);
+                linePoints.Add(secondLinePoints[i]);
             }
 
             return linePoints.ToArray();
@@ -303,13 +303,13 @@ namespace PavementMarkingTool
         {
             // Crossing the direction with the Z unit vector is used to get a sideways vector for
             // the ray. The 10000 scale only makes the ray long enough to reach the boundary.
-            BMIT.Point3d v0t = Program.microstation.Point3dFromXYZ(0, 0, 1);
+            BMIT.Point3d up = Program.microstation.Point3dFromXYZ(0, 0, 1);
             BMIT.Point3d direction = Program.microstation.Point3dSubtract(ref v1, ref v0);
-            var temp = Program.microstation.Point3dCrossProduct(ref direction, ref v0t);
+            var perpendicular = Program.microstation.Point3dCrossProduct(ref direction, ref up);
             BMIT.Point3d basePoint = point;
-            var intermediateLineStart = Program.microstation.Point3dAddScaled(ref basePoint, ref temp, +10000);
+            var intermediateLineStart = Program.microstation.Point3dAddScaled(ref basePoint, ref perpendicular, +10000);
             basePoint = point;
-            var intermediateLineEnd = Program.microstation.Point3dAddScaled(ref basePoint, ref temp, -10000);
+            var intermediateLineEnd = Program.microstation.Point3dAddScaled(ref basePoint, ref perpendicular, -10000);
             basePoint = point;
             var intermediateLine = Program.microstation.CreateLineElement2(null, ref basePoint, ref intermediateLineStart);
             BMIT.Point3d zAxis = Program.microstation.Point3dFromXYZ(0, 0, 1);

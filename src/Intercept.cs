@@ -59,30 +59,25 @@ namespace PavementMarkingTool
 
         private void SetInterceptPointFromLineArc()
         {
-            var arc1 = InterceptElement.AsArcElement();
-            var line = CrossLine;
+            var arc = InterceptElement.AsArcElement();
             // The identity matrix is passed by reference as the required view orientation
             // argument.
             var nullMatrix = Program.microstation.Matrix3dIdentity();
-            InterceptPoints = arc1.GetIntersectionPoints((Element)line, ref nullMatrix);
+            InterceptPoints = arc.GetIntersectionPoints((Element)CrossLine, ref nullMatrix);
         }
 
         private void SetInterceptPointFromLineString()
         {
             var complexString = InterceptElement.AsComplexStringElement();
-            var line = CrossLine;
             var nullMatrix = Program.microstation.Matrix3dIdentity();
-            var interceptPoints = complexString.GetIntersectionPoints((Element)line, ref nullMatrix);
-            InterceptPoints = interceptPoints;
+            InterceptPoints = complexString.GetIntersectionPoints((Element)CrossLine, ref nullMatrix);
         }
 
         private void SetInterceptPointFromLine()
         {
-            var line1 = InterceptElement.AsLineElement();
-            var line = CrossLine;
+            var line = InterceptElement.AsLineElement();
             var nullMatrix = Program.microstation.Matrix3dIdentity();
-            var interceptPoints = line1.GetIntersectionPoints((Element)line, ref nullMatrix);
-            InterceptPoints = interceptPoints;
+            InterceptPoints = line.GetIntersectionPoints((Element)CrossLine, ref nullMatrix);
         }
 
         /// <summary>

@@ -171,13 +171,13 @@ namespace PavementMarkingTool
             // "Pay Item".
             ECNameValidation.EncodeToValidName(ref pName);
 
-            var propertyValue1 = pmInstance.GetPropertyValue(pName);
+            var propertyValue = pmInstance.GetPropertyValue(pName);
 
-            if (propertyValue1 != null)
+            if (propertyValue != null)
             {
                 // An empty string is written when no alignment is associated, clearing any earlier
                 // value.
-                propertyValue1.StringValue = AssocAlignmentName;
+                propertyValue.StringValue = AssocAlignmentName;
                 pmInstance.WriteChanges();
             }
 
@@ -238,103 +238,103 @@ namespace PavementMarkingTool
                     string pName = "Pay Item";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    var propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    var propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
-                        propertyValue1.StringValue = pitemNumber;
+                        propertyValue.StringValue = pitemNumber;
                         pmInstance.WriteChanges();
                     }
 
                     pName = "PayItemDescription";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null && pm != null)
+                    if (propertyValue != null && pm != null)
                     {
-                        propertyValue1.StringValue = pm.PavementPayItem.attributes.Description;
+                        propertyValue.StringValue = pm.PavementPayItem.attributes.Description;
                         pmInstance.WriteChanges();
                     }
 
                     pName = "UnitOfMeasure";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
-                        propertyValue1.StringValue = uom;
+                        propertyValue.StringValue = uom;
                         pmInstance.WriteChanges();
                     }
 
                     pName = "PayItemNumber";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
-                        propertyValue1.StringValue = pitemNumber;
+                        propertyValue.StringValue = pitemNumber;
                         pmInstance.WriteChanges();
                     }
 
                     pName = "Side";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
                         // This stores the raw Side key, such as "stripe03" or "inside", not the
                         // looked-up stripe.
-                        propertyValue1.StringValue = Side;
+                        propertyValue.StringValue = Side;
                         pmInstance.WriteChanges();
                     }
 
                     pName = "Length";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
-                        propertyValue1.StringValue = GetLengthFromElement(element);
+                        propertyValue.StringValue = GetLengthFromElement(element);
                         pmInstance.WriteChanges();
                     }
 
                     pName = "Stripe Length";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null && pm != null)
+                    if (propertyValue != null && pm != null)
                     {
-                        propertyValue1.StringValue = pm.StripeLength.ToString();
+                        propertyValue.StringValue = pm.StripeLength.ToString();
                         pmInstance.WriteChanges();
                     }
 
                     pName = "Skip Length";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null && pm != null)
+                    if (propertyValue != null && pm != null)
                     {
-                        propertyValue1.StringValue = pm.SkipLength.ToString();
+                        propertyValue.StringValue = pm.SkipLength.ToString();
                         pmInstance.WriteChanges();
                     }
 
                     pName = "Alignment";
                     ECNameValidation.EncodeToValidName(ref pName);
 
-                    propertyValue1 = pmInstance.GetPropertyValue(pName);
+                    propertyValue = pmInstance.GetPropertyValue(pName);
 
-                    if (propertyValue1 != null)
+                    if (propertyValue != null)
                     {
                         // Logs the previous alignment value before it is overwritten.
-                        Active.InfoMessage("[" + propertyValue1.Property.Name + "] = " + propertyValue1.StringValue);
-                        propertyValue1.StringValue = AssocAlignmentName;
+                        Active.InfoMessage("[" + propertyValue.Property.Name + "] = " + propertyValue.StringValue);
+                        propertyValue.StringValue = AssocAlignmentName;
                         pmInstance.WriteChanges();
                     }
                 }

@@ -444,9 +444,9 @@ namespace PavementMarkingTool
         /// </summary>
         public static void DrawJigLine(Point3d startPoint, Point3d endPoint)
         {
-            LineElement semicircle = Program.microstation.CreateLineElement2(null, startPoint, endPoint);
-            semicircle.Color = 3;
-            semicircle.Redraw(MsdDrawingMode.msdDrawingModeTemporary);
+            LineElement jigLine = Program.microstation.CreateLineElement2(null, startPoint, endPoint);
+            jigLine.Color = 3;
+            jigLine.Redraw(MsdDrawingMode.msdDrawingModeTemporary);
         }
 
         /// <summary>

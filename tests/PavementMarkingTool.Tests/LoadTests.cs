@@ -17,7 +17,7 @@ namespace PavementMarkingTool.Tests
             Assert.NotNull(Program.settings.ChevronPayItemHistory);
             Assert.Equal(600, Program.settings.PayItemDialogWidth);
             Program.Log("hello");
-            Assert.Contains("hello", File.ReadAllText(Program.log.SignsAppLogFileSpec + @"\PavementMarkingTool.log"));
+            Assert.Contains("hello", File.ReadAllText(Program.log.LogFolderPath + @"\PavementMarkingTool.log"));
             Assert.Equal("OpenTool", AddIn.FindKeyin("PMT OPEN").Name);
         }
 
