@@ -30,7 +30,6 @@ namespace PavementMarkingTool
 
             BMIT.BsplineCurveElement arcElementBsplineElement = Program.microstation.CreateBsplineCurveElement1(null, bsplineCurve);
             
-            var Length = arcElementBsplineElement.Length;
             // Arc samples start at distance 0, so the first sample repeats the start point already
             // added. The true end point is appended after the loop because floor() stops short of
             // the full length.
@@ -70,7 +69,6 @@ namespace PavementMarkingTool
 
             BMIT.BsplineCurveElement bsplineElement = Program.microstation.CreateBsplineCurveElement1(null, bsplineCurve);
 
-            var Length = bsplineElement.Length;
             // Unlike arcs, generic curves are sampled without an explicit end point. A curve
             // shorter than the spacing yields an empty list.
             var nElements = Math.Floor(bsplineElement.Length / SeparationSpacing);
@@ -273,7 +271,6 @@ namespace PavementMarkingTool
             get
             {
                 BMIT.Point3d start0 = P0;
-                BMIT.Point3d end0 = P1;
                 BMIT.Point3d start1 = P2;
                 BMIT.Point3d end1 = P3;
 

@@ -255,8 +255,7 @@ namespace PavementMarkingTool
         {
             try
             {
-                var item = new TreeViewItem();
-                item = (TreeViewItem)TreeViewPayItem.SelectedItem;
+                var item = (TreeViewItem)TreeViewPayItem.SelectedItem;
 
                 // Nothing selected: the dialog stays open.
                 if (item == null) return;

@@ -97,8 +97,6 @@ namespace PavementMarkingTool
                 return false;
             }
 
-            int nCount = hitPath.Count;
-
             TentativeElement = hitPath.GetCursorElement();
 
             if (TentativeElement == null)

@@ -136,7 +136,6 @@ namespace PavementMarkingTool
             get
             {
                 var firstStart = P0;
-                var firstEnd = P1;
                 var secondStart = P2;
                 var secondEnd = P3;
 

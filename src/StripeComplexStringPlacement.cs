@@ -214,15 +214,14 @@ namespace PavementMarkingTool
         private List<Bentley.Interop.MicroStationDGN.Element> ElementsNearPoints(List<Bentley.Interop.MicroStationDGN.Element> elementCollection, Bentley.Interop.MicroStationDGN.Point3d firstPoint, Bentley.Interop.MicroStationDGN.Point3d secondPoint)
         {
             var newList = new List<Bentley.Interop.MicroStationDGN.Element>();
-            var localList = elementCollection;
-            var firstElementIndex = FindClosestElementIndexToPoint(localList, firstPoint);
-            var secondElementIndex = FindClosestElementIndexToPoint(localList, secondPoint);
+            var firstElementIndex = FindClosestElementIndexToPoint(elementCollection, firstPoint);
+            var secondElementIndex = FindClosestElementIndexToPoint(elementCollection, secondPoint);
 
-            for (var i = 0; i < localList.Count; i++)
+            for (var i = 0; i < elementCollection.Count; i++)
             {
                 if (i >= firstElementIndex && i <= secondElementIndex)
                 {
-                    newList.Add(localList[i]);
+                    newList.Add(elementCollection[i]);
                 }
             }
 

@@ -28,7 +28,6 @@ namespace PavementMarkingTool
             arcBCurve.FromElement(arcElement);
             var bCurve = Program.microstation.CreateBsplineCurveElement1(null, arcBCurve);
 
-            var length = bCurve.Length;
             var steps = 50;
             var step = bCurve.Length / steps;
 
@@ -370,8 +369,6 @@ namespace PavementMarkingTool
         /// </summary>
         public static void DrawElementListStripes(List<Element> elementList, Point3d offsetPoint, MsdDrawingMode drawMode, int graphicGroup)
         {
-            var count = 0;
-            var numberOfElements = elementList.Count;
             List<Element> stripeElement00List = new List<Element>();
             List<Element> stripeElement01List = new List<Element>();
             List<Element> stripeElement02List = new List<Element>();
@@ -419,8 +416,6 @@ namespace PavementMarkingTool
                     offsetElement = ElementUtility.CreateElementAtOffset(element, elementList, offsetPoint, lineSpacing);
                     stripeElement05List.Add(offsetElement);
                 }
-                // count is incremented but never read in this method.
-                count++;
             }
 
             var layer00 = Program.Stripe00 == null ? string.Empty : Program.Stripe00.PavementPayItem.attributes.Layer;
