@@ -10,7 +10,7 @@ namespace PavementMarkingTool
     {
         public void Accept(Element element, ref Point3d point, View view)
         {
-            // update the element's link step 1 : associate the alignment
+            // update the element's link: associate the alignment
             PayItemItemTypes PT = new PayItemItemTypes();
 
             // A false result means the element carries no pavement-marking data.

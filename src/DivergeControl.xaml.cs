@@ -121,7 +121,7 @@ namespace PavementMarkingTool
 
             if (ComboBoxChevronStripe.Items.Count > 0) ComboBoxChevronStripe.SelectedIndex = 0;
         }
-        //User control button events.التحكم بعناصر
+        //User control button events.
         private void ButtonSelectEntity1_Click(object sender, RoutedEventArgs e)
         {
         }
